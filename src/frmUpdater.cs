@@ -1376,9 +1376,11 @@ namespace SelveFen
             WebBrowser.ScriptErrorsSuppressed = true;
             Controls.Add(WebBrowser);
             // The version in the query string is what lets WebBrowser_Navigating accept this URL.
-            WebBrowser.Navigate("https://www.gameportal.example/updater/index.html?version=" + My.MyProject.Application.Info.Version.ToString());
+            WebBrowser.Navigate(UpdateServer + "/updater/index.html?version=" + My.MyProject.Application.Info.Version.ToString());
         }
 
+        // The update server's address, from App.config.
+        private static readonly string UpdateServer = System.Configuration.ConfigurationManager.AppSettings["UpdateServer"];
         private bool isNavigateError;
         
 
@@ -1388,7 +1390,7 @@ namespace SelveFen
             // on any other host counts as a load failure, and the status label stays visible.
             if (!WebBrowser.Visible && !isNavigateError)
             {
-                if ((string)WebBrowser.Url.Host == "www.gameportal.example")
+                if ((string)WebBrowser.Url.Host == new Uri(UpdateServer).Host)
                 {
                     WebBrowser.Visible = true;
                     lblBrowserStatus.Visible = false;
@@ -1411,7 +1413,7 @@ namespace SelveFen
                     lblStatus.Visible = true;
                     lblStatus.Text = "Getting Update Information";
                     FileDownloader = new A3FileDownloader();
-                    FileDownloader.DownloadStringWithProgress("https://www.gameportal.example/client/updater/get-updates?ver=" + Conversions.ToString(Current_Client_Revision));
+                    FileDownloader.DownloadStringWithProgress(UpdateServer + "/client/updater/get-updates?ver=" + Conversions.ToString(Current_Client_Revision));
                 }
 
                 WebBrowserNavComplete = true;
@@ -1630,7 +1632,7 @@ namespace SelveFen
                     // The remote path and the staging path both mirror GetFilenameWithPath. That
                     // is why the staging tree needs its own Data subfolder, created at load and
                     // again after a cancel.
-                    FileDownloader_Main.DownloadFileWithProgress("https://www.gameportal.example/client/updater" + "/" + UpdateFile.GetFilenameWithPath(), WindowsTemp + @"GarleNixUpdater\" + UpdateFile.GetFilenameWithPath());
+                    FileDownloader_Main.DownloadFileWithProgress(UpdateServer + "/client/updater" + "/" + UpdateFile.GetFilenameWithPath(), WindowsTemp + @"GarleNixUpdater\" + UpdateFile.GetFilenameWithPath());
                 }
                 else
                 {
@@ -2028,7 +2030,7 @@ namespace SelveFen
                 Progress_Total.Value = 0;
                 Files.Clear();
                 FileDownloader = new A3FileDownloader();
-                FileDownloader.DownloadStringWithProgress("https://www.gameportal.example/client/updater/get-updates?ver=0");
+                FileDownloader.DownloadStringWithProgress(UpdateServer + "/client/updater/get-updates?ver=0");
                 FullCheck_isDisabled = false;
                 Pict_FullCheck.Image = Pict_FullCheck_Disabled.Image;
                 Cancel_ISDisabled = false;

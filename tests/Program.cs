@@ -1,0 +1,56 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace SelveFen.Tests
+{
+    public static class Program
+    {
+        /// <summary>
+        /// Runs the tests; with "--drive ACTION" it starts the launcher as its Main does, in this
+        /// process, and does what a user would (see Drive).
+        /// </summary>
+        public static int Main(string[] args)
+        {
+            if (args.Length == 2 && args[0] == "--drive")
+            {
+                var UiThread = new Thread(() => My.MyApplication.Main(new string[0]));
+                UiThread.SetApartmentState(ApartmentState.STA);
+                UiThread.Start();
+                Drive(args[1]);
+                UiThread.Join();
+                return 0;
+            }
+
+            return Xunit.Runner.InProc.SystemConsole.ConsoleRunner.Run(args).GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// close: clicks Close once the launcher has loaded. start: clicks Start once the update
+        /// check has enabled it, and prints and closes a message box if one shows. referrer: once
+        /// the news page is shown, follows a link that carries referrer=updater.
+        /// </summary>
+        private static void Drive(string Action)
+        {
+            frmUpdater Form = null;
+            Launcher.Wait(() => (Form = Application.OpenForms.OfType<frmUpdater>().FirstOrDefault()) != null && (bool)Form.Invoke(new Func<bool>(() => Form.lblVersion.Text.Length > 0)), "the launcher");
+            switch (Action)
+            {
+                case "close":
+                    Form.Invoke(new Action(() => Launcher.Click(Form.Pict_Close)));
+                    break;
+                case "start":
+                    Launcher.Wait(() => (bool)Form.Invoke(new Func<bool>(() => Form.Pict_Start.Image == Form.Pict_Start_Original.Image)), "Start");
+                    Form.BeginInvoke(new Action(() => Launcher.Click(Form.Pict_Start)));
+                    Console.WriteLine(Launcher.CloseMessageBox());
+                    break;
+                case "referrer":
+                    var Browser = (WebBrowser)Form.Invoke(new Func<WebBrowser>(() => Form.Controls.OfType<WebBrowser>().Single()));
+                    Launcher.Wait(() => (bool)Form.Invoke(new Func<bool>(() => Browser.Visible)), "the news page");
+                    Form.Invoke(new Action(() => Browser.Navigate(Browser.Url + "&referrer=updater")));
+                    break;
+            }
+        }
+    }
+}
