@@ -334,6 +334,7 @@ namespace SelveFen.Tests
         [Fact]
         public void CloseRemovesTheStagingFolderAndExits()
         {
+            Server = Launcher.StartServer();
             Drive("close", false, out string Folder);
             Assert.True(Directory.Exists(Path.Combine(Folder, "Data")));
             Directory.Delete(Folder, true);

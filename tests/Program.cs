@@ -27,28 +27,29 @@ namespace SelveFen.Tests
         }
 
         /// <summary>
-        /// close: clicks Close once the launcher has loaded. start: clicks Start once the update
-        /// check has enabled it, and prints and closes a message box if one shows. referrer: once
-        /// the news page is shown, follows a link that carries referrer=updater.
+        /// Once the launcher's update check has ended and enabled Start: close clicks Close,
+        /// start clicks Start and prints and closes a message box if one shows, referrer follows
+        /// a link that carries referrer=updater.
         /// </summary>
         private static void Drive(string Action)
         {
             frmUpdater Form = null;
-            Launcher.Wait(() => (Form = Application.OpenForms.OfType<frmUpdater>().FirstOrDefault()) != null && (bool)Form.Invoke(new Func<bool>(() => Form.lblVersion.Text.Length > 0)), "the launcher");
+            Launcher.Wait(() => (Form = Application.OpenForms.OfType<frmUpdater>().FirstOrDefault()) != null && (bool)Form.Invoke(new Func<bool>(() => Form.Pict_Start.Image == Form.Pict_Start_Original.Image)), "the update check");
             switch (Action)
             {
                 case "close":
                     Form.Invoke(new Action(() => Launcher.Click(Form.Pict_Close)));
                     break;
                 case "start":
-                    Launcher.Wait(() => (bool)Form.Invoke(new Func<bool>(() => Form.Pict_Start.Image == Form.Pict_Start_Original.Image)), "Start");
                     Form.BeginInvoke(new Action(() => Launcher.Click(Form.Pict_Start)));
                     Console.WriteLine(Launcher.CloseMessageBox());
                     break;
                 case "referrer":
-                    var Browser = (WebBrowser)Form.Invoke(new Func<WebBrowser>(() => Form.Controls.OfType<WebBrowser>().Single()));
-                    Launcher.Wait(() => (bool)Form.Invoke(new Func<bool>(() => Browser.Visible)), "the news page");
-                    Form.Invoke(new Action(() => Browser.Navigate(Browser.Url + "&referrer=updater")));
+                    Form.Invoke(new Action(() =>
+                    {
+                        var Browser = Form.Controls.OfType<WebBrowser>().Single();
+                        Browser.Navigate(Browser.Url + "&referrer=updater");
+                    }));
                     break;
             }
         }
