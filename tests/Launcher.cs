@@ -134,7 +134,8 @@ namespace SelveFen.Tests
         }
 
         /// <summary>
-        /// A server of the test's own on the same address: Answer writes each response.
+        /// A server of the test's own on the same address: Answer writes each response, one at a
+        /// time, as the launcher asks for one thing at a time.
         /// </summary>
         public static HttpListener StartFakeServer(Action<HttpListenerContext> Answer)
         {
@@ -143,17 +144,16 @@ namespace SelveFen.Tests
             Listener.Start();
             new Thread(() =>
             {
-                while (true)
+                try
                 {
-                    try
+                    while (true)
                     {
-                        var Context = Listener.GetContext();
-                        ThreadPool.QueueUserWorkItem(State => Answer(Context));
+                        Answer(Listener.GetContext());
                     }
-                    catch (Exception Closed) when (Closed is HttpListenerException || Closed is ObjectDisposedException)
-                    {
-                        return;
-                    }
+                }
+                catch (Exception)
+                {
+                    // The test has closed the listener.
                 }
             }) { IsBackground = true }.Start();
             return Listener;
