@@ -7,7 +7,8 @@ namespace SelveFen
     /// <summary>
     /// One HTTP download through WebClient's asynchronous calls. WebClient raises its events on
     /// the synchronization context of the thread that started the download: the UI thread for
-    /// the update list, a thread-pool thread for the files started from Get_Files.
+    /// the update list, a thread-pool thread for the files started from Get_Files. There they
+    /// may run out of order, so progress reported after the end of the download is dropped.
     /// </summary>
     public class A3FileDownloader
     {
@@ -25,6 +26,8 @@ namespace SelveFen
 
         private readonly WebClient Client = new WebClient();
         private bool SizeObtained;
+        private bool Ended;
+        private readonly object EndedLock = new object();
 
         /// <summary>
         /// Set by Stop_Download, so that a download that had already finished is still seen as
@@ -48,16 +51,29 @@ namespace SelveFen
         {
             Client.DownloadProgressChanged += (sender, e) =>
             {
-                if (!SizeObtained)
+                lock (EndedLock)
                 {
-                    SizeObtained = true;
-                    FileDownloadSizeObtainedEventHandler?.Invoke(e.TotalBytesToReceive);
-                }
+                    if (Ended)
+                    {
+                        return;
+                    }
 
-                AmountDownloadedChangedEventHandler?.Invoke(e.BytesReceived);
+                    if (!SizeObtained)
+                    {
+                        SizeObtained = true;
+                        FileDownloadSizeObtainedEventHandler?.Invoke(e.TotalBytesToReceive);
+                    }
+
+                    AmountDownloadedChangedEventHandler?.Invoke(e.BytesReceived);
+                }
             };
             Client.DownloadFileCompleted += (sender, e) =>
             {
+                lock (EndedLock)
+                {
+                    Ended = true;
+                }
+
                 if (DownloadEnded(e))
                 {
                     FileDownloadCompleteEventHandler?.Invoke(LocalPath);

@@ -1596,7 +1596,7 @@ namespace SelveFen
         /// </summary>
         private void Get_Files(UpdateFile UpdateFile)
         {
-            Progress_File.Value = 0;
+            this.Invoke(new MethodInvoker(() => Progress_File.Value = 0));
             // Once Cancel_ISDisabled is true (idle or cancelled), the chain stops here and no
             // further file is started.
             if (!Cancel_ISDisabled)

@@ -32,6 +32,7 @@ namespace SelveFen.Tests
 
         public void Dispose()
         {
+            Control.CheckForIllegalCrossThreadCalls = false;
             Server?.Stop();
             FakeServer?.Close();
             Launcher.Reset();
@@ -165,9 +166,12 @@ namespace SelveFen.Tests
             File.SetLastWriteTimeUtc(PathOf("Data/000.cef"), new DateTime(2001, 1, 1));
             File.WriteAllText(PathOf("Notes.txt"), "changed by the user");
             Server = Launcher.StartServer();
+            // As under a debugger: a control touched off its own thread throws.
+            Control.CheckForIllegalCrossThreadCalls = true;
             using (var App = new Launcher())
             {
                 App.WaitFor(Form => Form.lblStatus.Text == Finished && Idle(Form), "the update");
+                Assert.Equal("", App.Get(Form => Form.lblStatusSize.Text));
                 Assert.Equal(3, App.Get(Form => Form.Progress_Total.Value));
                 Assert.Equal(3, App.Get(Form => Form.Progress_Total.Maximum));
             }
