@@ -43,7 +43,17 @@ namespace UpdateServer
                     try
                     {
                         var Context = Listener.GetContext();
-                        ThreadPool.QueueUserWorkItem(state => Answer(Context));
+                        ThreadPool.QueueUserWorkItem(state =>
+                        {
+                            try
+                            {
+                                Answer(Context);
+                            }
+                            catch (Exception Closed) when (Closed is HttpListenerException || Closed is ObjectDisposedException)
+                            {
+                                // Stop, or the client, closed the connection while it was answered.
+                            }
+                        });
                     }
                     catch (Exception Closed) when (Closed is HttpListenerException || Closed is ObjectDisposedException)
                     {
