@@ -1320,7 +1320,7 @@ namespace SelveFen
         private System.Collections.Generic.List<UpdateFile> Files;
         private System.Collections.Generic.List<UpdateFile> FilesFullCheck;
         private UpdateFile UpdatingFile;
-        private bool Start_IsDisabled, Cancel_ISDisabled, FullCheck_isDisabled, IsFullCheckMode;
+        private bool Start_IsDisabled, Cancel_IsDisabled, FullCheck_IsEnabled, IsFullCheckMode;
         private string errorMessage;
 
         /// <summary>
@@ -1434,9 +1434,9 @@ namespace SelveFen
             Pict_Cancel.Image = Pict_Cancel_Original.Image;
             Pict_FullCheck.Image = Pict_FullCheck_Disabled.Image;
             Pict_Settings.Image = Pict_Settings_Original.Image;
-            // With FullCheck_isDisabled false, Full Check ignores clicks until the first check
+            // With FullCheck_IsEnabled false, Full Check ignores clicks until the first check
             // ends in Client_Update_OK or ProcessDownloadCancel.
-            FullCheck_isDisabled = false;
+            FullCheck_IsEnabled = false;
             Start_IsDisabled = true;
             InitializeWebBrowser();
             objIniFile = new IniFile(Application.StartupPath + @"\Data\vn.ini");
@@ -1511,18 +1511,16 @@ namespace SelveFen
         }
 
         /// <summary>
-        /// The finished state: Start enabled and Cancel disabled. The Full Check handlers treat
-        /// FullCheck_isDisabled == true as clickable, so setting it true here makes Full Check
-        /// available.
+        /// The finished state: Start and Full Check enabled, Cancel disabled.
         /// </summary>
         private void Client_Update_OK()
         {
             Start_IsDisabled = false;
             Pict_Start.Image = Pict_Start_Original.Image;
             Pict_Cancel.Image = Pict_Cancel_Disable.Image;
-            Cancel_ISDisabled = true;
+            Cancel_IsDisabled = true;
             Pict_FullCheck.Image = Pict_FullCheck_Original.Image;
-            FullCheck_isDisabled = true;
+            FullCheck_IsEnabled = true;
         }
 
         void Start_Update(ref JArray jsonInput)
@@ -1597,9 +1595,9 @@ namespace SelveFen
         private void Get_Files(UpdateFile UpdateFile)
         {
             this.Invoke(new MethodInvoker(() => Progress_File.Value = 0));
-            // Once Cancel_ISDisabled is true (idle or cancelled), the chain stops here and no
+            // Once Cancel_IsDisabled is true (idle or cancelled), the chain stops here and no
             // further file is started.
-            if (!Cancel_ISDisabled)
+            if (!Cancel_IsDisabled)
             {
                 // UpdatingFile is the entry that ProcessNextDownload removes and that the
                 // completion handler verifies and unpacks.
@@ -1679,7 +1677,7 @@ namespace SelveFen
         private void ProcessNextDownload()
         {
             Files.Remove(UpdatingFile);
-            if (!Cancel_ISDisabled)
+            if (!Cancel_IsDisabled)
             {
                 if (InvokeRequired)
                 {
@@ -1871,7 +1869,7 @@ namespace SelveFen
         /// </summary>
         private void Pict_Cancel_Click_1(object sender, EventArgs e)
         {
-            if (!Cancel_ISDisabled)
+            if (!Cancel_IsDisabled)
             {
                 bool DownloadWasRunning = false;
                 if (FileDownloader is object)
@@ -1921,7 +1919,7 @@ namespace SelveFen
 
         private void Pict_Cancel_MouseDown(object sender, MouseEventArgs e)
         {
-            if (!Cancel_ISDisabled)
+            if (!Cancel_IsDisabled)
             {
                 Pict_Cancel.Image = Pict_Cancel_Click.Image;
             }
@@ -1929,7 +1927,7 @@ namespace SelveFen
 
         private void Pict_Cancel_MouseEnter(object sender, EventArgs e)
         {
-            if (!Cancel_ISDisabled)
+            if (!Cancel_IsDisabled)
             {
                 Pict_Cancel.Image = Pict_Cancel_Down.Image;
             }
@@ -1937,7 +1935,7 @@ namespace SelveFen
 
         private void Pict_Cancel_MouseLeave(object sender, EventArgs e)
         {
-            if (!Cancel_ISDisabled)
+            if (!Cancel_IsDisabled)
             {
                 Pict_Cancel.Image = Pict_Cancel_Original.Image;
             }
@@ -1945,7 +1943,7 @@ namespace SelveFen
 
         private void Pict_Cancel_MouseUp(object sender, MouseEventArgs e)
         {
-            if (!Cancel_ISDisabled)
+            if (!Cancel_IsDisabled)
             {
                 Pict_Cancel.Image = Pict_Cancel_Down.Image;
             }
@@ -1953,7 +1951,7 @@ namespace SelveFen
 
         private void Pict_FullCheck_MouseDown(object sender, MouseEventArgs e)
         {
-            if (FullCheck_isDisabled)
+            if (FullCheck_IsEnabled)
             {
                 Pict_FullCheck.Image = Pict_FullCheck_Click.Image;
             }
@@ -1961,7 +1959,7 @@ namespace SelveFen
 
         private void Pict_FullCheck_MouseEnter(object sender, EventArgs e)
         {
-            if (FullCheck_isDisabled)
+            if (FullCheck_IsEnabled)
             {
                 Pict_FullCheck.Image = Pict_FullCheck_Down.Image;
             }
@@ -1969,7 +1967,7 @@ namespace SelveFen
 
         private void Pict_FullCheck_MouseLeave(object sender, EventArgs e)
         {
-            if (FullCheck_isDisabled)
+            if (FullCheck_IsEnabled)
             {
                 Pict_FullCheck.Image = Pict_FullCheck_Original.Image;
             }
@@ -1977,7 +1975,7 @@ namespace SelveFen
 
         private void Pict_FullCheck_MouseUp(object sender, MouseEventArgs e)
         {
-            if (FullCheck_isDisabled)
+            if (FullCheck_IsEnabled)
             {
                 Pict_FullCheck.Image = Pict_FullCheck_Down.Image;
             }
@@ -1993,7 +1991,7 @@ namespace SelveFen
         /// </summary>
         private void Pict_FullCheck_Click_1(object sender, EventArgs e)
         {
-            if (FullCheck_isDisabled)
+            if (FullCheck_IsEnabled)
             {
                 lblStatusDownload.Text = "";
                 lblStatus.Visible = true;
@@ -2031,9 +2029,9 @@ namespace SelveFen
                 Files.Clear();
                 FileDownloader = new A3FileDownloader();
                 FileDownloader.DownloadStringWithProgress(UpdateServer + "/client/updater/get-updates?ver=0");
-                FullCheck_isDisabled = false;
+                FullCheck_IsEnabled = false;
                 Pict_FullCheck.Image = Pict_FullCheck_Disabled.Image;
-                Cancel_ISDisabled = false;
+                Cancel_IsDisabled = false;
                 Pict_Cancel.Image = Pict_Cancel_Original.Image;
             }
         }
@@ -2109,13 +2107,13 @@ namespace SelveFen
             lblStatusSize.Text = "";
             Start_IsDisabled = false;
             Pict_Start.Image = Pict_Start_Original.Image;
-            Cancel_ISDisabled = true;
+            Cancel_IsDisabled = true;
             Pict_Cancel.Image = Pict_Cancel_Disable.Image;
             Updater_Step = 99;
             Progress_File.Value = 0;
             Progress_Total.Value = 0;
             Files.Clear();
-            FullCheck_isDisabled = true;
+            FullCheck_IsEnabled = true;
             IsFullCheckMode = false;
             Pict_FullCheck.Image = Pict_FullCheck_Original.Image;
             objIniFile = null;
@@ -2161,7 +2159,7 @@ namespace SelveFen
 
         /// <summary>
         /// ProcessNextDownload is still called after a failed extract. By then UnZipFailed has
-        /// cancelled and set Cancel_ISDisabled, so that call only removes the entry and returns.
+        /// cancelled and set Cancel_IsDisabled, so that call only removes the entry and returns.
         /// </summary>
         private void unZIP(string inputZip, string outputFolder)
         {
@@ -2208,7 +2206,7 @@ namespace SelveFen
         /// </summary>
         private void FileDownloader_Main_FileDownloadCompleteEventHandler()
         {
-            if (!Cancel_ISDisabled)
+            if (!Cancel_IsDisabled)
             {
                 var MD5Checksum = new MD5();
                 var unZip_v = new unZIPDelegate(unZIP);
@@ -2247,7 +2245,7 @@ namespace SelveFen
                 return;
             }
 
-            if (!Cancel_ISDisabled)
+            if (!Cancel_IsDisabled)
             {
                 lblStatus.Text = "";
                 lblStatus.Visible = false;
