@@ -1589,8 +1589,7 @@ namespace SelveFen
 
         /// <summary>
         /// Runs off the UI thread. A local file whose MD5 equals Checksum is kept and skipped. A
-        /// missing or different file is downloaded into the staging folder. DownloadFile_v is true
-        /// when the local copy already matches, which means no download is needed.
+        /// missing or different file is downloaded into the staging folder.
         /// </summary>
         private void Get_Files(UpdateFile UpdateFile)
         {
@@ -1602,7 +1601,7 @@ namespace SelveFen
                 // UpdatingFile is the entry that ProcessNextDownload removes and that the
                 // completion handler verifies and unpacks.
                 UpdatingFile = UpdateFile;
-                bool DownloadFile_v = false;
+                bool FileIsCurrent = false;
                 if (File.Exists(Application.StartupPath + @"\" + UpdateFile.GetFilenameWithPath()))
                 {
                     GUIUpdateDelegate.BeginInvoke("Checking File - " + UpdateFile.Filename, null, null);
@@ -1611,19 +1610,19 @@ namespace SelveFen
                     // against DownloadChecksum instead.
                     if ((string)FileChecksum.MD5CalcFile(Application.StartupPath + @"\" + UpdateFile.GetFilenameWithPath()) == UpdateFile.Checksum)
                     {
-                        DownloadFile_v = true;
+                        FileIsCurrent = true;
                     }
                     else
                     {
-                        DownloadFile_v = false;
+                        FileIsCurrent = false;
                     }
                 }
                 else
                 {
-                    DownloadFile_v = false;
+                    FileIsCurrent = false;
                 }
 
-                if (!DownloadFile_v)
+                if (!FileIsCurrent)
                 {
                     GUIUpdateDelegate.BeginInvoke("Downloading File - " + UpdateFile.Filename, null, null);
                     FileDownloader_Main = new A3FileDownloader();
@@ -2209,17 +2208,17 @@ namespace SelveFen
             if (!Cancel_IsDisabled)
             {
                 var MD5Checksum = new MD5();
-                var unZip_v = new unZIPDelegate(unZIP);
+                var unZipInvoker = new unZIPDelegate(unZIP);
                 if ((string)MD5Checksum.MD5CalcFile(WindowsTemp + @"GarleNixUpdater\" + UpdatingFile.GetFilenameWithPath()) == UpdatingFile.DownloadChecksum)
                 {
                     GUIUpdateDelegate.BeginInvoke("Patching File - " + UpdatingFile.Filename, null, null);
-                    string DialogPaths_v = @"\";
+                    string ExtractFolder = @"\";
                     if (UpdatingFile.FileType == FileType.DATAFILE)
                     {
-                        DialogPaths_v = @"\Data\";
+                        ExtractFolder = @"\Data\";
                     }
 
-                    unZip_v.BeginInvoke(WindowsTemp + @"GarleNixUpdater\" + UpdatingFile.GetFilenameWithPath(), Application.StartupPath + DialogPaths_v, null, null);
+                    unZipInvoker.BeginInvoke(WindowsTemp + @"GarleNixUpdater\" + UpdatingFile.GetFilenameWithPath(), Application.StartupPath + ExtractFolder, null, null);
                 }
                 else
                 {
