@@ -1357,7 +1357,7 @@ namespace SelveFen
             get
             {
                 var cp = base.CreateParams;
-                cp.ExStyle = (int)((long)cp.ExStyle | (long)0x2000000L);
+                cp.ExStyle |= 0x2000000;
                 return cp;
             }
         }
@@ -1390,7 +1390,7 @@ namespace SelveFen
             // on any other host counts as a load failure, and the status label stays visible.
             if (!WebBrowser.Visible && !isNavigateError)
             {
-                if ((string)WebBrowser.Url.Host == new Uri(UpdateServer).Host)
+                if (WebBrowser.Url.Host == new Uri(UpdateServer).Host)
                 {
                     WebBrowser.Visible = true;
                     lblBrowserStatus.Visible = false;
@@ -1442,7 +1442,7 @@ namespace SelveFen
             objIniFile = new IniFile(Application.StartupPath + @"\Data\vn.ini");
             // The revision defaults to 0, so an install without a stored revision asks for every
             // update.
-            Current_Client_Revision = Conversions.ToInteger(objIniFile.GetString("Updater", "Revision", Conversions.ToString(0)));
+            Current_Client_Revision = Conversions.ToInteger(objIniFile.GetString("Updater", "Revision", "0"));
             objIniFile = null;
 
             // Path.GetTempPath ends with a separator, so plain concatenation forms the staging
@@ -1501,7 +1501,7 @@ namespace SelveFen
         private void OldUpdaterCleanup()
         {
             string[] OldUpdaterCleanupList = { @"\unrar.dll", @"\UnRARNET.dll", @"\DSETUP.dll" };
-            for (int i = 0, loopTo = checked(OldUpdaterCleanupList.Length - 1); i <= loopTo; i++)
+            for (int i = 0; i < OldUpdaterCleanupList.Length; i++)
             {
                 if (File.Exists(Application.StartupPath + OldUpdaterCleanupList[i]))
                 {
@@ -1608,7 +1608,7 @@ namespace SelveFen
                     MD5 FileChecksum = new MD5();
                     // Checksum describes the installed file. The downloaded archive is checked
                     // against DownloadChecksum instead.
-                    if ((string)FileChecksum.MD5CalcFile(Application.StartupPath + @"\" + UpdateFile.GetFilenameWithPath()) == UpdateFile.Checksum)
+                    if (FileChecksum.MD5CalcFile(Application.StartupPath + @"\" + UpdateFile.GetFilenameWithPath()) == UpdateFile.Checksum)
                     {
                         FileIsCurrent = true;
                     }
@@ -1652,7 +1652,7 @@ namespace SelveFen
                 bool fileFound = false;
                 foreach (var updateFile in FilesFullCheck)
                 {
-                    if (updateFile.FileType == FileType.DATAFILE && (string)Strings.LCase(updateFile.Filename) == (string)Strings.LCase(sFilename))
+                    if (updateFile.FileType == FileType.DATAFILE && Strings.LCase(updateFile.Filename) == Strings.LCase(sFilename))
                     {
                         fileFound = true;
                         break;
@@ -1762,18 +1762,12 @@ namespace SelveFen
                     else
                     {
                         Client_Latest_Revision = NewClientRevision;
-                        {
-                            // Start_Update never reassigns its ref parameter, so writing argVal
-                            // back stores the same array.
-                            var withBlock = jsonObj;
-                            var argVal = (JArray)withBlock[1];
-                            Start_Update(ref argVal);
-                            withBlock[1] = argVal;
-                        }
+                        var FileList = (JArray)jsonObj[1];
+                        Start_Update(ref FileList);
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 lblStatus.Visible = true;
                 lblStatus.Text = "Failed to check for Updates!";
@@ -1846,7 +1840,7 @@ namespace SelveFen
                     System.Diagnostics.Process.Start(psInfo);
                     form_Unload();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     MsgBox("Unable to Find A3Client.exe", MsgBoxStyle.Exclamation);
                     form_Unload();
@@ -1910,7 +1904,7 @@ namespace SelveFen
                 System.Diagnostics.Process.GetCurrentProcess().Kill();
                 Microsoft.VisualBasic.CompilerServices.ProjectData.EndApp();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 Microsoft.VisualBasic.CompilerServices.ProjectData.EndApp();
             }
@@ -1996,7 +1990,7 @@ namespace SelveFen
                 lblStatus.Visible = true;
                 lblStatus.Text = "Getting Update Information";
                 string[] FullCheckCleanupList = { @"\Data\000.cef", @"\Data\001.cef" };
-                for (int i = 0, loopTo = Information.UBound(FullCheckCleanupList, 1); i <= loopTo; i++)
+                for (int i = 0; i < FullCheckCleanupList.Length; i++)
                 {
                     if (File.Exists(Application.StartupPath + FullCheckCleanupList[i]))
                     {
@@ -2150,7 +2144,7 @@ namespace SelveFen
             Progress_File.Value = Conversions.ToInteger(iNewProgress);
             // The speed part is removed when it formats exactly as " [ 0 B\s ]", which happens
             // before the first timer tick.
-            lblStatusSize.Text = A3FileDownloader.FormatFileSize(iNewProgress) + " / " + A3FileDownloader.FormatFileSize((long)Progress_File.Maximum) + Strings.Replace(" [ " + A3FileDownloader.FormatFileSize(TimerDownloadSpeed) + @"\s ]", @" [ 0 B\s ]", "", Compare: Microsoft.VisualBasic.CompareMethod.Binary);
+            lblStatusSize.Text = A3FileDownloader.FormatFileSize(iNewProgress) + " / " + A3FileDownloader.FormatFileSize(Progress_File.Maximum) + Strings.Replace(" [ " + A3FileDownloader.FormatFileSize(TimerDownloadSpeed) + @"\s ]", @" [ 0 B\s ]", "", Compare: Microsoft.VisualBasic.CompareMethod.Binary);
         }
 
         private string WindowsTemp;
@@ -2209,7 +2203,7 @@ namespace SelveFen
             {
                 var MD5Checksum = new MD5();
                 var unZipInvoker = new unZIPDelegate(unZIP);
-                if ((string)MD5Checksum.MD5CalcFile(WindowsTemp + @"GarleNixUpdater\" + UpdatingFile.GetFilenameWithPath()) == UpdatingFile.DownloadChecksum)
+                if (MD5Checksum.MD5CalcFile(WindowsTemp + @"GarleNixUpdater\" + UpdatingFile.GetFilenameWithPath()) == UpdatingFile.DownloadChecksum)
                 {
                     GUIUpdateDelegate.BeginInvoke("Patching File - " + UpdatingFile.Filename, null, null);
                     string ExtractFolder = @"\";
